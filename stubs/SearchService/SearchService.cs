@@ -134,7 +134,7 @@ namespace SearchService
                         return Phrases(document).ToArray();
                     case "GET suggestions":
                         return this.documents
-                            .SelectMany(d => Regex.Matches(d.Title + " " + d.Content, @"\w+").Cast<Match>().Select(m => m.Value))
+                            .SelectMany(d => Regex.Matches(Text(d), @"\w+").Cast<Match>().Select(m => m.Value))
                             .Where(w => w.StartsWith(query["term"], StringComparison.OrdinalIgnoreCase))
                             .Distinct(StringComparer.OrdinalIgnoreCase)
                             .OrderBy(w => w, StringComparer.OrdinalIgnoreCase)
@@ -167,9 +167,9 @@ namespace SearchService
             Regex pattern = new Regex(Regex.Escape(term), RegexOptions.IgnoreCase);
 
             var matches = this.documents
-                .Where(d => d.PartSpace == partSpace && pattern.IsMatch(d.Title + "\n" + d.Content))
+                .Where(d => d.PartSpace == partSpace && pattern.IsMatch(Text(d)))
                 .Where(d => d.DocumentDate >= start && d.DocumentDate <= end);
-            Func<Document, int> occurrences = d => pattern.Matches(d.Title + "\n" + d.Content).Count;
+            Func<Document, int> occurrences = d => pattern.Matches(Text(d)).Count;
             switch (criteria)
             {
                 case 0: matches = matches.OrderByDescending(occurrences); break;
@@ -178,7 +178,8 @@ namespace SearchService
                 default: matches = matches.OrderBy(d => d.DocumentDate); break;
             }
 
-            var items = matches.Skip(pageIndex * pageLength).Take(pageLength).Select(d => new
+            List<Document> found = matches.ToList();
+            var items = found.Skip(pageIndex * pageLength).Take(pageLength).Select(d => new
             {
                 d.Url,
                 d.Title,
@@ -191,7 +192,7 @@ namespace SearchService
 
             return new
             {
-                ApproximateCount = matches.Count(),
+                ApproximateCount = found.Count,
                 Phrases = items.SelectMany(i => i.Phrases).Distinct().ToArray(),
                 Items = items,
                 Duration = watch.Elapsed.TotalSeconds
@@ -203,9 +204,14 @@ namespace SearchService
             return String.IsNullOrEmpty(filter) || value == filter;
         }
 
+        private static string Text(Document document)
+        {
+            return document.Title + "\n" + document.Content;
+        }
+
         private static IEnumerable<string> Phrases(Document document)
         {
-            return Regex.Split(document.Title + "\n" + document.Content, @"[.,;:!?\r\n]")
+            return Regex.Split(Text(document), @"[.,;:!?\r\n]")
                 .Select(p => p.Trim())
                 .Where(p => p.Length > 0);
         }
