@@ -16,7 +16,7 @@ namespace Elvomex
     /// </summary>
     internal class APIClient
     {
-        private const string apiUrl = "http://api.search-service.example/search/v1/";
+        private const string apiUrl = "https://api.search-service.example/search/v1/";
         private const string partSpace = "main";
 
         private string apiKey;

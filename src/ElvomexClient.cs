@@ -161,10 +161,10 @@ namespace Elvomex
             client.Query.Add("pageLength", pageLength.ToString());
 
             if (startDate.HasValue)
-                client.Query.Add("startEpoch", Convert.ToInt64((startDate.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString());
+                client.Query.Add("startEpoch", Convert.ToInt64((startDate.Value.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString());
 
             if (endDate.HasValue)
-                client.Query.Add("endEpoch", Convert.ToInt64((endDate.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString());
+                client.Query.Add("endEpoch", Convert.ToInt64((endDate.Value.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString());
 
             return client.Execute<KResult>();
         }

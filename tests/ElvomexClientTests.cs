@@ -18,6 +18,9 @@ namespace Elvomex.Tests
             // Under Mono, HttpUtility's first escaping of a value otherwise reads the web configuration,
             // and ConfigurationManager then no longer finds the "elvomex" section.
             HttpEncoder.Current = new HttpEncoder();
+            // Local time runs away from UTC, so a local date taken as UTC shows in the results.
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
             this.service.Start();
         }
 
@@ -99,6 +102,8 @@ namespace Elvomex.Tests
             this.client.BatchIndex(new[] { this.Document("http://t/old", "tests", "news", -10), this.Document("http://t/mid", "tests", "news", -5), this.Document("http://t/new", "tests", "news") });
             KResult result = this.client.Search("tests", "news", KCriteria.ChronologicalAscending, 0, 10, DateTime.UtcNow.AddDays(-6), DateTime.UtcNow.AddDays(-1));
             Assert.Equal("http://t/mid", Assert.Single(result.Items).Url);
+            result = this.client.Search("tests", "news", KCriteria.ChronologicalAscending, 0, 10, DateTime.Now.AddHours(-2), DateTime.Now.AddHours(1));
+            Assert.Equal("http://t/new", Assert.Single(result.Items).Url);
         }
 
         [Fact]
