@@ -86,7 +86,7 @@ namespace Elvomex
             {
                 WebRequest request = WebRequest.Create(url);
                 request.ContentType = "application/json; charset=utf-8";
-                request.Method = this.HttpMethod.ToString();
+                request.Method = this.HttpMethod;
 
                 if (this.Body != null)
                 {
